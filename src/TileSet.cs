@@ -1,0 +1,12 @@
+/// <summary>
+/// Mahjong tile suit groups.
+/// </summary>
+public enum TileSet{
+	BAMBOO,
+	COINS,
+	CHARACTERS,
+	WINDS,
+	SEASONS,
+	DRAGONS,
+	FLOWERS
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public enum TileType{
+	STANDARD,
+	REVERSED,
+	LOCKED,
+	UNLOCKING,
+	IMMOBILE,
+	FIND
+}

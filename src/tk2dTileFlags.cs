@@ -1,0 +1,13 @@
+using System;
+
+/// <summary>
+/// Flag bits sit in the top byte, so they can be OR-ed onto an index in the lower bits.
+/// </summary>
+[Flags]
+public enum tk2dTileFlags
+{
+    None = 0,
+    FlipX = 0x01000000,
+    FlipY = 0x02000000,
+    Rot90 = 0x04000000,
+}
