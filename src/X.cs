@@ -91,6 +91,10 @@ public class X : MonoBehaviour{
 		}else{
 			SaveTutorial ();
 		}
+		LoadRateUs ();
+		session++;
+		SaveRateUs ();
+		CheckRateUs ();
 	}
 	/// <summary>
 	/// Does fancy calculations and decisions, if it's the time to show RateUs panel.
