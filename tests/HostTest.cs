@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +38,46 @@ public abstract class HostTest : IDisposable {
     protected void Restart() {
         PlayerPrefs.Save();
         Program.Boot();
+    }
+
+    protected GameManager Game {
+        get { return GameObject.Find("GameManager").GetComponent<GameManager>(); }
+    }
+
+    /// <summary>
+    /// Opens a level from the map, as its button does, unlocked up to it, and waits until the
+    /// board has landed.
+    /// </summary>
+    protected void OpenLevel(int level) {
+        Run("wait 3");
+        Save save = X.i.GetSave();
+        save.lastUnlockedLevel = Math.Max(save.lastUnlockedLevel, level);
+        X.i.SaveFull();
+        Run("press X LoadLevel " + level, "wait 6");
+    }
+
+    protected List<PuzzleTileView> Board() {
+        Transform area = Game.tileArea;
+        return Enumerable.Range(0, area.childCount).Select(i => area.GetChild(i).GetComponent<PuzzleTileView>()).ToList();
+    }
+
+    /// <summary>
+    /// Two free tiles that match by the game's rules, or null.
+    /// </summary>
+    protected PuzzleTileView[] FreePair() {
+        List<PuzzleTileView> free = Board().Where(t => t.selectable && t.tileData.tileValue != "").ToList();
+        foreach(PuzzleTileView a in free) {
+            foreach(PuzzleTileView b in free) {
+                if(a != b && (a.tileData.tileValue == b.tileData.tileValue || "SF".Contains(a.tileData.tileValue[0]) && a.tileData.tileValue[0] == b.tileData.tileValue[0])) {
+                    return new[] { a, b };
+                }
+            }
+        }
+        return null;
+    }
+
+    protected void Tap(PuzzleTileView tile) {
+        Run("tap " + tile.tileData.row + " " + tile.tileData.column + " " + tile.tileData.layer);
     }
 
     public void Dispose() {
