@@ -82,7 +82,7 @@ public static class Scenes {
         tutorial.sprCircle = Add<tk2dSprite>("Circle", tutorial.transform);
         tutorial.circle = tutorial.sprCircle.transform;
         tutorial.sprAroundCircle = Enumerable.Range(0, 4).Select(i => Add<tk2dSprite>("Ring" + i, tutorial.circle)).ToArray();
-        tutorial.arrow = Obj("Arrow", tutorial.transform, new Vector3(1.5f, 0, 0)).transform;
+        tutorial.arrow = Obj("Arrow", tutorial.circle, new Vector3(1.5f, 0, 0)).transform;
         tutorial.panel = Obj("Panel", tutorial.transform).transform;
         tutorial.txtPanel = Add<TextMeshPro>("txtPanel", tutorial.panel);
         tutorial.arrowCurve = Pulse();
@@ -246,8 +246,8 @@ public static class Scenes {
         button.method = method;
         button.sprIcon = Add<tk2dSprite>("icon", button.transform);
         button.txtCount = Text(name + "Count", button.transform, new Vector3(0.4f, -0.4f, 0));
-        button.tutorialPosition = new Vector3(-4, -3.5f, 0) - button.transform.localPosition;
-        button.noMovesPosition = new Vector3(-10, -1, 0) - button.transform.localPosition;
+        button.tutorialPosition = new Vector3(-4, -3.5f, 0);
+        button.noMovesPosition = new Vector3(-10, -1, 0);
         return button;
     }
 

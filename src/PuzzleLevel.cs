@@ -4,13 +4,12 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 /// <summary>
-/// A level parsed from the inside of a levelData &lt;level&gt; element, with or without the
-/// element around it:
-/// &lt;mode&gt;FIND&lt;/mode&gt; (optional, CLASSIC when left out), &lt;times&gt;bronze silver gold&lt;/times&gt;
-/// in seconds, then one &lt;layer&gt; per layer from the bottom up. A layer holds tokens
+/// A level parsed from the inside of a levelData level element, with or without that element
+/// around it. Its children: mode (optional, CLASSIC when left out), times ("bronze silver gold" in
+/// seconds) and one layer element per layer from the bottom up. A layer lists tokens
 /// "rows,columns[type[group]][=value]": rows and columns are a number or a range "from-to" in
-/// steps of 2 (a block of tiles); type is one letter of SRLUIF (STANDARD, REVERSED, LOCKED,
-/// UNLOCKING, IMMOBILE, FIND) with a lock group digit after L and U. Untyped tiles are STANDARD,
+/// steps of 2, giving a block of tiles; type is one of SRLUIF (STANDARD, REVERSED, LOCKED,
+/// UNLOCKING, IMMOBILE, FIND), with the lock group digit after L and U. Untyped tiles are STANDARD,
 /// or REVERSED in a REVERSED level. E.g. "4-8,10-20 12,21F 6,9L0 2,2U0 12,17=B3".
 /// </summary>
 public class PuzzleLevel {

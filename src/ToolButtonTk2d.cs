@@ -25,6 +25,8 @@ public class ToolButtonTk2d : MonoBehaviour {
     public int count;
 
     Vector3 homePosition;
+    Vector3 shakeFrom;
+    Tween shakeTween;
 
     void Awake() {
         homePosition = transform.localPosition;
@@ -75,9 +77,12 @@ public class ToolButtonTk2d : MonoBehaviour {
 
     public void Shake() {
         transform.DOKill();
-        Vector3 from = transform.localPosition;
-        DOTween.To(() => 0f, x => transform.localPosition = from + Vector3.right * Mathf.Sin(x * Mathf.PI * 6) * 0.1f, 1f, 0.3f).OnComplete(delegate {
+        // A shake still running is restarted about its own resting point.
+        if(shakeTween != null) shakeTween.Kill(); else shakeFrom = transform.localPosition;
+        Vector3 from = shakeFrom;
+        shakeTween = DOTween.To(() => 0f, x => transform.localPosition = from + Vector3.right * Mathf.Sin(x * Mathf.PI * 6) * 0.1f, 1f, 0.3f).OnComplete(delegate {
             transform.localPosition = from;
+            shakeTween = null;
         });
     }
 

@@ -1557,12 +1557,12 @@ public class GameManager : MonoBehaviour {
         if(undoList.Count > 0) {
             if(undoList[undoList.Count - 1].burned) {
                 // Burned entries are skipped so the last non-burned tile in the undo list is
-                // hidden. This walk has no lower bound.
+                // hidden. The walk stops at the first entry, which may be burned too.
                 int i = 1;
-                while(undoList[undoList.Count - i].burned == true) {
+                while(i < undoList.Count && undoList[undoList.Count - i].burned == true) {
                     i++;
                 }
-                undoList[undoList.Count - i].transform.DOScale(0, 0).SetDelay(1.5f);
+                if(!undoList[undoList.Count - i].burned) undoList[undoList.Count - i].transform.DOScale(0, 0).SetDelay(1.5f);
             } else {
                 undoList[undoList.Count - 1].transform.DOScale(0, 0).SetDelay(1.5f);
             }

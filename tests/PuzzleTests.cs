@@ -162,7 +162,7 @@ public class PuzzleTests {
         Assert.All(All(level), t => Assert.Equal(t.type <= TileType.LOCKED, t.tileValue != ""));
         Assert.All(All(level).GroupBy(t => t.tileValue), g => Assert.True(g.Key == "" || g.Count() <= ("FS".Contains(g.Key[0]) ? 1 : 4)));
         List<string> moves = new List<string>();
-        while(PuzzleOperations.CountTiles(level) > 0) {
+        for(int i = 0; i < 200 && PuzzleOperations.CountTiles(level) > 0; i++) {
             if(PuzzleOperations.CheckIfSolvableSimple(level, out List<PuzzleTile> move)) {
                 Take(level, move);
                 moves.Add(Move(move));
@@ -171,6 +171,7 @@ public class PuzzleTests {
                 moves.Add("shuffle");
             }
         }
+        Assert.Equal(0, PuzzleOperations.CountTiles(level));
         Assert.Equal(id == 2 ? 1 : 0, moves.Count(m => m == "shuffle"));
         if(id == 2) {
             Assert.Equal(new[] { "12,17,2 12,25,2", "12,18,1 12,24,1", "shuffle" }, moves.Take(3));
