@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -115,19 +116,19 @@ public static class Program {
         Engine.Frame();
     }
 
-    static PuzzleTileView FindTile(int row, int column, int layer) {
+    /// <summary>
+    /// The tiles on the board, none outside the game scene.
+    /// </summary>
+    public static List<PuzzleTileView> BoardTiles() {
+        List<PuzzleTileView> tiles = new List<PuzzleTileView>();
         GameObject manager = GameObject.Find("GameManager");
-        if(manager == null) {
-            return null;
-        }
-        Transform area = manager.GetComponent<GameManager>().tileArea;
-        for(int i = 0; i < area.childCount; i++) {
-            PuzzleTileView tile = area.GetChild(i).GetComponent<PuzzleTileView>();
-            if(tile.tileData.row == row && tile.tileData.column == column && tile.tileData.layer == layer) {
-                return tile;
+        if(manager != null) {
+            Transform area = manager.GetComponent<GameManager>().tileArea;
+            for(int i = 0; i < area.childCount; i++) {
+                tiles.Add(area.GetChild(i).GetComponent<PuzzleTileView>());
             }
         }
-        return null;
+        return tiles;
     }
 
     /// <summary>
@@ -135,7 +136,7 @@ public static class Program {
     /// centre when it is covered all over, as a finger would land.
     /// </summary>
     static void Tap(int row, int column, int layer) {
-        PuzzleTileView tile = FindTile(row, column, layer);
+        PuzzleTileView tile = BoardTiles().Find(t => t.tileData.row == row && t.tileData.column == column && t.tileData.layer == layer);
         if(tile == null) {
             Console.WriteLine("no tile " + row + " " + column + " " + layer);
             return;
@@ -206,13 +207,7 @@ public static class Program {
                 Console.WriteLine("text " + text.name + ": " + text.text.Replace("\n", " "));
             }
         }
-        GameObject manager = GameObject.Find("GameManager");
-        if(manager == null) {
-            return;
-        }
-        Transform area = manager.GetComponent<GameManager>().tileArea;
-        for(int i = 0; i < area.childCount; i++) {
-            PuzzleTileView tile = area.GetChild(i).GetComponent<PuzzleTileView>();
+        foreach(PuzzleTileView tile in BoardTiles()) {
             PuzzleTile data = tile.tileData;
             Console.WriteLine("tile " + (data.tileValue == "" ? "-" : data.tileValue) + " " + data.type + " " + data.row + " " + data.column + " " + data.layer + (tile.selectable ? " selectable" : ""));
         }

@@ -57,8 +57,7 @@ public abstract class HostTest : IDisposable {
     }
 
     protected List<PuzzleTileView> Board() {
-        Transform area = Game.tileArea;
-        return Enumerable.Range(0, area.childCount).Select(i => area.GetChild(i).GetComponent<PuzzleTileView>()).ToList();
+        return Program.BoardTiles();
     }
 
     /// <summary>
