@@ -10,6 +10,11 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public static class Scenes {
     static readonly Vector3 tileSize = new Vector3(1f, 1.3f, 0.5f);
+    /// <summary>
+    /// The game camera's whole view and more, deep enough to reach from just before the camera to
+    /// behind the board, so a ray through a panel stops on it before any tile.
+    /// </summary>
+    static readonly Vector3 viewSize = new Vector3(20f, 12f, 12f);
 
     public static void Register() {
         SceneManager.Register(0, "Loading", BuildLoading);
@@ -217,6 +222,7 @@ public static class Scenes {
         gm.noMoves.txtTitle = Text("txtTitle", gm.noMoves.transform, new Vector3(0, 2, 0));
 
         gm.fullOverlay = Add<tk2dSprite>("FullOverlay", null, new Vector3(0, 0, -2));
+        gm.fullOverlay.gameObject.AddComponent<BoxCollider>().size = viewSize;
         gm.fullOverlay.gameObject.SetActive(false);
     }
 
@@ -260,9 +266,10 @@ public static class Scenes {
     }
 
     /// <summary>
-    /// A full-screen panel that drops in from above.
+    /// A full-screen panel that drops in from above; it covers the board from taps.
     /// </summary>
     static SimpleAnimationPositionTk2d Panel(GameObject panel) {
+        panel.AddComponent<BoxCollider>().size = viewSize;
         SimpleAnimationPositionTk2d anim = panel.AddComponent<SimpleAnimationPositionTk2d>();
         anim.shownPosition = new Vector3(0, 0, -3);
         anim.hiddenPosition = panel.transform.localPosition = new Vector3(0, 11, -3);

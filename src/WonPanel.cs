@@ -67,6 +67,7 @@ public class WonPanel : MonoBehaviour {
     public void OnRateClicked() {
         AM.i.PlayButtonSound();
         X.i.rated = true;
+        X.i.showRateUs = false;
         X.i.SaveRateUs();
         Application.OpenURL(storeUrl);
         gameManager.StartCoroutine(gameManager.RateUsContinueLoading(0.5f));

@@ -290,11 +290,19 @@ public class GameTests : HostTest {
         Assert.Equal(T("PAUSE"), Game.pause.txtTitle.text);
         Assert.Equal("01:50", Game.pause.txtTime.text);
         string clock = Game.txtTime.text;
-        Run("wait 3");
+        int count = Board().Count;
+        // The panel covers the board: a free pair tapped through it is not taken.
+        PuzzleTileView[] pair = Match();
+        Assert.Equal(count, Board().Count);
+        Run("wait 1.5");
         Assert.Equal(clock, Game.txtTime.text);
         Run(resume, "wait 2");
         Assert.False(Game.pause.gameObject.activeSelf);
         Assert.NotEqual(clock, Game.txtTime.text);
+        Tap(pair[0]);
+        Tap(pair[1]);
+        Run("wait 1.5");
+        Assert.Equal(count - 2, Board().Count);
     }
 
     [Fact]

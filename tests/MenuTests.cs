@@ -236,10 +236,16 @@ public class MenuTests : HostTest {
         Run("press WonPanel OnRateClicked", "wait 3");
         Assert.Contains("open URL market://", output.ToString());
         Assert.Equal(SceneEnum.MENU, Scene);
+        // Having rated, the player is not asked again in the same session.
+        Assert.False(RatePanelAfterAWin());
         // A rated player is asked only every twentieth session.
         Restart();
         Restart();
         Assert.Equal(4, X.i.session);
         Assert.False(RatePanelAfterAWin());
+        X.i.session = 19;
+        X.i.SaveRateUs();
+        Restart();
+        Assert.True(RatePanelAfterAWin());
     }
 }
