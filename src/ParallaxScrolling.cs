@@ -99,7 +99,7 @@ public class ParallaxScrolling : MonoBehaviour {
 
     float inertia;
 
-    void FixedUpdate()
+    void Update()
     {
         // Only the first touch is read; while a snap is running touch input is disabled, so drags
         // cannot fight the animation.
@@ -188,8 +188,8 @@ public class ParallaxScrolling : MonoBehaviour {
                     }
                 } else
                 {
-                    // Inertia is the last frame's world delta, reused each fixed step as a
-                    // per-step displacement.
+                    // Inertia is the last frame's world delta, reused each frame as a
+                    // per-frame displacement.
                     inertia = GetWorldPosition().x - touchPosition.x;
                 }
             }
@@ -208,14 +208,14 @@ public class ParallaxScrolling : MonoBehaviour {
 
             if (inertia > 0)
             {
-                // Decay is linear, not multiplicative: with damping 0.9 and a 0.02 s step, inertia
-                // loses 0.018 per step, and anything under 0.1 stops at once.
-                inertia -= inertialDamping * Time.fixedDeltaTime;
+                // Decay is linear, not multiplicative: with damping 0.9 and a 0.02 s frame, inertia
+                // loses 0.018 per frame, and anything under 0.1 stops at once.
+                inertia -= inertialDamping * Time.deltaTime;
                 if (inertia < 0.1f) inertia = 0;
             }
             else
             {
-                inertia += inertialDamping * Time.fixedDeltaTime;
+                inertia += inertialDamping * Time.deltaTime;
                 if (inertia > -0.1f) inertia = 0;
             }
 

@@ -42,7 +42,7 @@ public class PuzzleLevelFileHandler : MonoBehaviour {
         XmlDocument levelData = new XmlDocument();
         levelData.LoadXml(Resources.Load<TextAsset>("uri/levelData").text);
         // Reads the remembered index, not filename. The result is not returned.
-        PuzzleLevel currentLevel = new PuzzleLevel(levelData.SelectNodes("/levels/level")[currentLevelIndex].InnerXml);
+        PuzzleLevel currentLevel = new PuzzleLevel("<level>" + levelData.SelectNodes("/levels/level")[currentLevelIndex].InnerXml + "</level>");
         if(currentLevelIndex > 0) {
             currentLevel = PuzzleOperations.CopyAndScaleDownLevel(currentLevel);
         }
@@ -53,7 +53,7 @@ public class PuzzleLevelFileHandler : MonoBehaviour {
         levelData.LoadXml(Resources.Load<TextAsset>("uri/levelData").text);
         // id is a zero-based index into the level nodes. An index out of range throws from the
         // node list.
-        PuzzleLevel currentLevel = new PuzzleLevel(levelData.SelectNodes("/levels/level")[id].InnerXml);
+        PuzzleLevel currentLevel = new PuzzleLevel("<level>" + levelData.SelectNodes("/levels/level")[id].InnerXml + "</level>");
         currentLevelIndex = id;
         if(id > 0) {
             currentLevel = PuzzleOperations.CopyAndScaleDownLevel(currentLevel);

@@ -1354,7 +1354,7 @@ public class GameManager : MonoBehaviour {
                     RestartDenied();
                 } else if(GAME_TO_MENU) {
                     ToMenuDenied();
-                } else {
+                } else if(pause.anim.visible) {
                     PauseContinueClicked();
                 }
             }
@@ -2032,6 +2032,9 @@ public class GameManager : MonoBehaviour {
             scoreOverSession.RemoveAt(scoreOverSession.Count - 1);
         }
 
+        // The tiles put back may cover the move the hint would show, so it is worked out again.
+        PuzzleOperations.CheckIfSolvableSimple(currentLevel, out currentSolution);
+
         X.i.undoCount--;
         X.i.SaveTools();
         btnUndo.RefreshCount(X.i.undoCount, true);
@@ -2198,6 +2201,7 @@ public class GameManager : MonoBehaviour {
         HINT_ACTIVE = true;
         if(currentSolution == null) {
             Log.Error("Current solution is fucked up");
+            HINT_ACTIVE = false;
             return;
         }
         Log.Var("Current solution: " + currentSolution.Count);
@@ -2348,6 +2352,9 @@ public class GameManager : MonoBehaviour {
     }
 
     public void ToolSmokeBomb() {
+        if(UI_LOCK || !GAME_RUNNING) {
+            return;
+        }
         INPUT_LOCK = true;
         UI_LOCK = true;
 
@@ -2441,7 +2448,6 @@ public class GameManager : MonoBehaviour {
         // The charm lasts luckDuration seconds of running game time. The id argument is unused.
         StartCoroutine(FillTools(X.i.luckDuration, 1, delegate {
             UnLuck();
-            UI_LOCK = false;
         }));
 
         X.i.luckCount--;
@@ -2471,7 +2477,6 @@ public class GameManager : MonoBehaviour {
             v.DoAnimation(PuzzleTileAnimation.DEFAULT);
         }
 
-        UI_LOCK = false;
         LUCK_ACTIVE = false;
     }
     #endregion

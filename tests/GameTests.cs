@@ -459,14 +459,20 @@ public class GameTests : HostTest {
 
     [Fact]
     public void SmokeBombTurnsTheClockBack() {
+        X.i.smokeCount = 2;
+        X.i.SaveTools();
         OpenLevel(4);
         Run("wait 40");
         int before = Seconds(Game.txtTime.text);
         float bar = Game.progTime.sprProgress.dimensions.x;
-        Run("press btnSmoke OnClick", "wait 2");
+        // A second press while the clock runs back is not taken, nor is one while paused.
+        Run("press btnSmoke OnClick", "press btnSmoke OnClick", "wait 2");
         Assert.InRange(Seconds(Game.txtTime.text), before - 30, before - 28);
         Assert.True(Game.progTime.sprProgress.dimensions.x > bar);
-        Assert.Equal(0, Saved().smokeCount);
+        string clock = Game.txtTime.text;
+        Run("press GameManager PauseGame", "press btnSmoke OnClick", "wait 2");
+        Assert.Equal(clock, Game.txtTime.text);
+        Assert.Equal(1, Saved().smokeCount);
     }
 
     [Fact]
