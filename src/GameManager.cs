@@ -410,15 +410,15 @@ public class GameManager : MonoBehaviour {
         }
         tile.gameObject.SetActive(true);
 
-        // The names are crossed on purpose: a data column maps to screen X and a data row to
-        // screen Y. Both are shifted so the pattern minimum sits at zero.
-        int finalRow = tileData.column - currentLevel.pattern.minColumn;
-        int finalColumn = tileData.row - currentLevel.pattern.minRow;
+        // A data column maps to screen X and a data row to screen Y. Both are shifted so the
+        // pattern minimum sits at zero.
+        int finalColumn = tileData.column - currentLevel.pattern.minColumn;
+        int finalRow = tileData.row - currentLevel.pattern.minRow;
 
         // Screen Y grows downward from the top-left. The half-tile offset centers the tile on its
         // cell.
-        float finalY = -1 * (finalColumn * (singleBlockSize.y / 2) + singleBlockSize.y / 2);
-        float finalX = finalRow * (singleBlockSize.x / 2) + singleBlockSize.x / 2;
+        float finalY = -1 * (finalRow * (singleBlockSize.y / 2) + singleBlockSize.y / 2);
+        float finalX = finalColumn * (singleBlockSize.x / 2) + singleBlockSize.x / 2;
 
         PuzzleTileView ptv = tile.GetComponent<PuzzleTileView>();
         ptv.tileData = tileData;
@@ -432,8 +432,8 @@ public class GameManager : MonoBehaviour {
         } else if(ptv.tileData.type == TileType.UNLOCKING) {
             // UNLOCKING tiles share a scissors look through their lock group, so matching pairs
             // show the same art.
-            int _noznice = pouziteNoznice[ptv.tileData.lockGroup];
-            ptv.SetNoznice(sprNozniceLeft[_noznice], sprNozniceRight[_noznice], _noznice);
+            int noznice = pouziteNoznice[ptv.tileData.lockGroup];
+            ptv.SetNoznice(sprNozniceLeft[noznice], sprNozniceRight[noznice], noznice);
             ptv.symbolSprite.enabled = false;
             ptv.DoAnimation(PuzzleTileAnimation.UNLOCKING_TILE);
         } else {
@@ -476,11 +476,11 @@ public class GameManager : MonoBehaviour {
     /// </summary>
     Sprite GetSpriteForTileValue(string tileValue) {
         string prefix = string.Empty;
-        int values = 0;
+        int index = 0;
 
         try {
             prefix = tileValue.Substring(0, 1);
-            values = int.Parse(tileValue.Substring(1)) - 1;
+            index = int.Parse(tileValue.Substring(1)) - 1;
         } catch(Exception e) {
             Log.Error("Tile value probably empty! -> " + tileValue + "\n" + e.Message);
         }
@@ -488,19 +488,19 @@ public class GameManager : MonoBehaviour {
         if(X.i.classicTileset) {
             switch(prefix) {
                 case "B":
-                    return symbolsBamboo[values];
+                    return symbolsBamboo[index];
                 case "H":
-                    return symbolsCharacters[values];
+                    return symbolsCharacters[index];
                 case "C":
-                    return symbolsCoins[values];
+                    return symbolsCoins[index];
                 case "W":
-                    return symbolsWinds[values];
+                    return symbolsWinds[index];
                 case "D":
-                    return symbolsDragons[values];
+                    return symbolsDragons[index];
                 case "F":
-                    return symbolsFlowers[values];
+                    return symbolsFlowers[index];
                 case "S":
-                    return symbolsSeasons[values];
+                    return symbolsSeasons[index];
                 // Unknown suit prefixes fall back to the first bamboo sprite instead of throwing.
                 default:
                     return symbolsBamboo[0];
@@ -508,19 +508,19 @@ public class GameManager : MonoBehaviour {
         } else {
             switch(prefix) {
                 case "B":
-                    return symbolsSkBamboo[values];
+                    return symbolsSkBamboo[index];
                 case "H":
-                    return symbolsSkCharacters[values];
+                    return symbolsSkCharacters[index];
                 case "C":
-                    return symbolsSkCoins[values];
+                    return symbolsSkCoins[index];
                 case "W":
-                    return symbolsSkWinds[values];
+                    return symbolsSkWinds[index];
                 case "D":
-                    return symbolsSkDragons[values];
+                    return symbolsSkDragons[index];
                 case "F":
-                    return symbolsSkFlowers[values];
+                    return symbolsSkFlowers[index];
                 case "S":
-                    return symbolsSkSeasons[values];
+                    return symbolsSkSeasons[index];
                 default:
                     return symbolsSkBamboo[0];
             }
@@ -1707,8 +1707,8 @@ public class GameManager : MonoBehaviour {
         previousHitTile = null;
 
         psUnlock.gameObject.SetActive(true);
-        var psMain = psUnlock.shape;
-        psMain.radius = 0f;
+        var shape = psUnlock.shape;
+        shape.radius = 0f;
         float t = 0;
 
         bool unlocking = false;
@@ -1723,7 +1723,7 @@ public class GameManager : MonoBehaviour {
         while(t < 2) {
             float step = t / 2;
             step--;
-            psMain.radius = ((step * step * step + 1) * (12));
+            shape.radius = ((step * step * step + 1) * (12));
             t += Time.deltaTime;
             if(!unlocking && t > 0.8f) {
                 UnlockLocked(tile0.tileData.lockGroup);

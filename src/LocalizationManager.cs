@@ -66,15 +66,15 @@ public class LocalizationManager{
 		XMLLocalizedStringContainer xmlLSC = serializer.Deserialize(inXML) as XMLLocalizedStringContainer;
 		inXML.Close ();
 		for (int i = 0; i < languages.Length; i++) {
-			Dictionary<string, string> _temLocalizedStrings = new Dictionary<string, string>();
+			Dictionary<string, string> localizedStrings = new Dictionary<string, string>();
 			string lang = languages[i];
 			for(int n = 0; n < xmlLSC.xmlLocalizedStringNodes.Count; n++){
 				Type type = xmlLSC.xmlLocalizedStringNodes[n].GetType();
 				FieldInfo field = type.GetField(lang);
 				string val = (string)field.GetValue(xmlLSC.xmlLocalizedStringNodes[n]);
-				_temLocalizedStrings.Add(xmlLSC.xmlLocalizedStringNodes[n].id, val);
+				localizedStrings.Add(xmlLSC.xmlLocalizedStringNodes[n].id, val);
 			}
-			localizedContent.Add(lang, _temLocalizedStrings);
+			localizedContent.Add(lang, localizedStrings);
 		}
 	} 
     /// <summary>
