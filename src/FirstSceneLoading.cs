@@ -21,7 +21,7 @@ public class FirstSceneLoading : MonoBehaviour
     {
         // Waiting to the end of the first frame lets the initial bar draw before loading begins.
         yield return new WaitForEndOfFrame();
-        async = SceneManager.LoadSceneAsync(1);
+        async = SceneManager.LoadSceneAsync(SceneEnum.MENU);
     }
 
     void Update()

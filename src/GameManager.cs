@@ -404,9 +404,9 @@ public class GameManager : MonoBehaviour {
     void PlaceTileOnPosition(PuzzleTile tileData, Action onComplete) {
         Transform tile;
         if(X.i.classicTileset) {
-            tile = (Transform) Instantiate(classicBlock, tileArea);
+            tile = Instantiate(classicBlock, tileArea);
         } else {
-            tile = (Transform) Instantiate(slovakBlock, tileArea);
+            tile = Instantiate(slovakBlock, tileArea);
         }
         tile.gameObject.SetActive(true);
 
@@ -1440,7 +1440,7 @@ public class GameManager : MonoBehaviour {
                         }
                         // The tapped tile stays remembered even after a match starts. The match
                         // coroutine clears it.
-                        previousHitTile = hitTile; ;
+                        previousHitTile = hitTile;
                     } else {
                         // Dragon breath burns the whole kind of the tapped tile. UNLOCKING, FIND
                         // and IMMOBILE tiles only wobble.
@@ -2482,10 +2482,7 @@ public class GameManager : MonoBehaviour {
     #endregion
     #endregion
 
-    /// <summary>
-    /// Scene index 2 must be the game scene in build settings.
-    /// </summary>
     public void DirtyRestart() {
-        SceneManager.LoadScene(2);
+        SceneManager.LoadScene(SceneEnum.GAME);
     }
 }

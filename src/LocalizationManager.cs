@@ -48,8 +48,7 @@ public class LocalizationManager{
     {
 		try{
 			return localizedContent[_currentLanguage][ID].Replace("\\n", "\n");
-		}catch(KeyNotFoundException e){
-			string keyEx = e.Message;
+		}catch(KeyNotFoundException){
 			return string.Empty;
 		}
     }

@@ -116,23 +116,23 @@ public class X : MonoBehaviour{
 		}
 	}
 	/// <summary>
-	/// Event handler for scene change from UnityEnginePackage.
+	/// Event handler for scene change from UnityEngine.
 	/// </summary>
 	/// <param name="oldScene">Old scene.</param>
 	/// <param name="newScene">New scene.</param>
 	void SceneManager_activeSceneChanged (Scene oldScene, Scene newScene)
 	{
 		Log.State ("Active scene changed");
-		// Build index 2 gets a world view 10 units high, with the width taken from the aspect,
+		// The game scene gets a world view 10 units high, with the width taken from the aspect,
 		// e.g. 10 × 1.78 ≈ 17.8 for 16:9.
-		if (newScene.buildIndex == 2) {
+		if (newScene.buildIndex == SceneEnum.GAME) {
 			if (!gameCamera) {
 				gameCamera = GameObject.Find ("Cameras/GameCamera").GetComponent<Camera> ();
 			}
 			cameraHeight = 10f;
 			cameraWidth = gameCamera.aspect * cameraHeight;
-		}else if(newScene.buildIndex == 1){
-			// Drops the reference so the camera is searched for again the next time scene 2 opens.
+		}else if(newScene.buildIndex == SceneEnum.MENU){
+			// Drops the reference so the next game scene searches for its camera again.
 			gameCamera = null;
 		}
 	}
